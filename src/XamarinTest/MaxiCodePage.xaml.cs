@@ -93,8 +93,3 @@ namespace XamarinTest
     }
 
 }
-
-public enum VectorTypes
-{
-    VecSVG, VecEPS, VecHTML
-}

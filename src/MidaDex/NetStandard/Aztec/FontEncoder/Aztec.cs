@@ -949,6 +949,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
             }
             // Tilde expansion runs after UTF-8 conversion, so "~d" codes are added as raw byte
             // values.
+            encodingMode = EncMode;
             if (ApplyTilde)
                 DataToEncode = ProcessTilde(DataToEncode);
             // Numeric mode keeps only digits. Text mode keeps only printable ASCII plus CR and

@@ -1,4 +1,4 @@
-namespace XamarinTest
+namespace MidaDex.NetStandard.Aztec.FontEncoder
 {
     /// <summary>
     /// Values are implicit, so an unset OutputTypes equals IDA2DFont (zero).
