@@ -111,9 +111,9 @@ namespace XamarinTest {
 						(Device.RuntimePlatform == Device.Android ? "MidaDex2D.ttf#MidaDex2D" :
 						"Assets/MidaDex2D.ttf#MidaDex2D");
 				barcode.FontSize = Device.RuntimePlatform == Device.iOS ? 18 : (Device.RuntimePlatform == Device.Android ? Device.GetNamedSize (NamedSize.Default, barcode) : Device.GetNamedSize (NamedSize.Medium, barcode));
-				// Int32.Parse throws on empty or non-numeric ratio text, and nothing here catches
-				// it.
-				barcode.Text = Code.EncodeDotCode (editor.Text, picker.SelectedIndex, true, EncodingModes.Auto, Int32.Parse (ratioEditor.Text), 0, 0, "", 0, 1);					
+				// A ratio that does not parse is passed as 0, which the encoder replaces by its
+				// default 21.
+				barcode.Text = Code.EncodeDotCode (editor.Text, picker.SelectedIndex, true, EncodingModes.Auto, (Int32.TryParse (ratioEditor.Text, out int ratioValue) ? ratioValue : 0), 0, 0, "", 0, 1);					
 
 			} else if (picker.SelectedIndex >= 2 && picker.SelectedIndex <= 4) {
 
@@ -123,7 +123,7 @@ namespace XamarinTest {
 					(Device.RuntimePlatform == Device.Android ? "Courier.ttf#Courier New" : 
 					"Assets/Courier.ttf#Courier New");
 				barcode.FontSize = 10;
-				barcode.Text = Code.EncodeDotCode (editor.Text, picker.SelectedIndex, true, EncodingModes.Auto, Int32.Parse (ratioEditor.Text), 0, 0, "", 0, 1);
+				barcode.Text = Code.EncodeDotCode (editor.Text, picker.SelectedIndex, true, EncodingModes.Auto, (Int32.TryParse (ratioEditor.Text, out int ratioValue) ? ratioValue : 0), 0, 0, "", 0, 1);
 			} else {
 
 				image.IsVisible = true;
@@ -131,7 +131,7 @@ namespace XamarinTest {
 				image.Source = ImageSource.FromStream (() => {
 					// The factory may run more than once, so a new stream is built from a fresh
 					// encode each time; the ratio is read when it runs.
-					return new MemoryStream (Code.EncodeDotCode (editor.Text, true, EncodingModes.Auto, Int32.Parse (ratioEditor.Text), 0, 0, 0, 1, 3));
+					return new MemoryStream (Code.EncodeDotCode (editor.Text, true, EncodingModes.Auto, (Int32.TryParse (ratioEditor.Text, out int ratioValue) ? ratioValue : 0), 0, 0, 0, 1, 3));
 				});
 
 			} 
