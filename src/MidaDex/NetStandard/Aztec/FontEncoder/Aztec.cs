@@ -23,7 +23,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
         internal bool applyTilde = true;
         internal EncodingModes encodingMode;
         private char[] bpat = new char[2048];
-        private int[] word = new int[1664];
+        private int[] word = new int[1665];
         private char[] sah = new char[50];
         private int[] len = new int[6];
         private int[] flen = new int[6];
@@ -613,7 +613,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                 if (ch == 126)
                 {
                     // Check for '~m03'
-                    if (i1 < l - 2)
+                    if (i1 < l - 3)
                     {
                         // A check sequence needs the two-digit length right after the letter.
                         // Otherwise the tilde falls through to the other sequences below.
@@ -646,6 +646,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                             break;
                                         }
                                     }
+                                    bufsub = "";
                                     for (int i2 = 0; i2 < num.Length; i2++)
                                     {
                                         ii = num[i2];
@@ -696,7 +697,8 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                             break;
                                         }
                                     }
-                                    for (int i2 = 0; i2 < len; i2++)
+                                    total = 0;
+                                    for (int i2 = 0; i2 < num.Length; i2++)
                                     {
                                         // The check is the sum of the SET positions, taken mod 43,
                                         // and emitted as the character at that position. Example:
@@ -727,6 +729,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
 
                                     }
 
+                                    gtin_total = 0;
                                     for (int i2 = 0; i2 < num.Length; i2++)
                                     {
                                         ii = num[i2];
@@ -766,7 +769,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         }
                     }
 
-                    if (i1 < l - 3)
+                    if (i1 < l - 1)
                     {
                         int ch2 = (int)data[i1 + 2 - 1];
                         if (ch2 == 126)
@@ -778,7 +781,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         {
                             i1++;
                         }
-                        else if (ch2 == 49 && i1 > 1)
+                        else if (ch2 == 49 && i1 > 0)
                         {
                             buf = buf.Append(((char)29));
                             i1++;
@@ -788,17 +791,15 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                             i1++;
 
                             // look for (10), (21) etc
-                            if (i1 < l)
+                            if (i1 < l - 1)
                             {
                                 if (data[i1 + 2 - 1] == '(')
                                 {
                                     i1 += 2;
                                     // Retrieve the CI
                                     string sCI = "";
-                                    while (data[i1 + 1 - 1] != ')')
+                                    while (i1 < l && data[i1 + 1 - 1] != ')')
                                     {
-                                        if (i1 >= l)
-                                            break;
                                         char sChar = data[i1 + 1 - 1];
                                         if (sChar >= 48 && sChar <= 57)
                                         {
@@ -810,12 +811,12 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                             }
                         }
 
-                        else if (ch2 == 50 && i1 > 1)
+                        else if (ch2 == 50 && i1 > 0)
                         {
                             buf = buf.Append(((char)29));
                             i1++;
                         }
-                        else if (ch2 == 100 && i1 < l - 3)
+                        else if (ch2 == 100 && i1 < l - 4)
                         {
                             // The three characters after "~d" must parse as an integer. If they do
                             // not, only the tilde is kept and the following characters are
@@ -841,6 +842,10 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         {
                             buf = buf.Append((char)ch);
                         }
+                    }
+                    else
+                    {
+                        buf = buf.Append((char)ch);
                     }
                 }
                 else
@@ -910,7 +915,10 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
         internal void _encode(string DataToEncode, bool ApplyTilde, EncodingModes EncMode = EncodingModes.Auto, int ErrCorrection=0, int QuietZone=0)
         {
             if (DataToEncode == "")
+            {
+                rows = cols = 0;
                 return;
+            }
 
             int[][] BitmapToDraw;
             int row;
@@ -1010,6 +1018,8 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                 }
                 catch
                 {
+                    BitmapToDraw = new int[0][];
+                    rows = cols = 0;
                 }
             }
             rows += 2 * QuietZone;
@@ -1893,7 +1903,16 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         {
                             c -= 256;
                             // Byte counts below 32 fit in 5 bits. Larger counts are written as 0
-                            // followed by 11 bits of count - 31.
+                            // followed by 11 bits of count - 31, which holds up to 2078 bytes; a
+                            // longer run goes on after a new binary shift.
+                            for (; c > 2078; c -= 2078)
+                            {
+                                Stuff(5, 0);
+                                Stuff(11, 2047);
+                                for (d = 0; d < 2078; d += MStuff(5), d++)
+                                    ;
+                                Stuff(5, 31);
+                            }
                             if (c < 32)
                                 Stuff(5, c);
                             else
@@ -1936,7 +1955,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
         {
             int i, j, k;
             int flag = 0;
-            int[] reedsol = new int[500];
+            int[] reedsol = new int[ncheck + 1];
             log[0] = 1 - gfield;
             alog[0] = 1;
             for (i = 1; i < gfield; i++)
@@ -2330,7 +2349,8 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                             if (flag != 0)
                             {
                                 HLEncode();
-                                if ((ncheck < 2))
+                                // A compact mode message counts at most 64 data words.
+                                if (ncheck < 2 || (core == 0 && ndata > 64))
                                 {
                                     if ((ecLevel >= 100 && numOfSymbols > 1))
                                     {
