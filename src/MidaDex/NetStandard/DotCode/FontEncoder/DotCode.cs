@@ -470,7 +470,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
         {
 			int sizeData;
 			
-			if (Ratio < 11 | Ratio > 99)
+			if (Ratio < 11 | Ratio > 99 | Ratio % 10 == 0)
             {
 				Ratio = 21;
 			}
@@ -560,7 +560,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			// mean the same mask with corners set.
 			if (Mask > 3)
             {
-				Mask = this.BestMask(Mask,Mask > 4);
+				Mask = this.BestMask(Mask,Mask == 4);
 			}
 
 			ApplyMask(Mask, Mask >= 4);
@@ -590,8 +590,9 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 				tilde_len = Code[i];
 				if (tilde_len == '~')
                 {
-					// A tilde in the last three characters is dropped rather than copied.
-					if (i < length - 3)
+					// A tilde that begins no sequence is copied as it is, wherever it stands, the
+					// last character included.
+					if (i < length - 1)
                     {
 						
 						tildeEngine = Code[i + 1];
@@ -618,7 +619,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 							ecc_src += "Ă";
 							i += 1;
 						}
-						else if (tildeEngine == '1' & i > 1)
+						else if (tildeEngine == '1' & i > 0)
                         {
 							//special case, if function 1 (append) appears halfway through the symbol
 							if (i == 2 & char.IsDigit(Code[0]) & char.IsDigit(Code[1]))
@@ -639,7 +640,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 								i += 1;
 							}
 						}
-						else if (i < length - 2 & Code[i + 1] == 'm' & char.IsDigit(Code[i + 2]) & char.IsDigit(Code[i + 3]))
+						else if (i < length - 3 && Code[i + 1] == 'm' && char.IsDigit(Code[i + 2]) && char.IsDigit(Code[i + 3]))
                         {
 							//special case mod10 check digit
 							seg = "";
@@ -663,7 +664,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 							ecc_src += ((char)(MODU10(seg) + '0')).ToString();
 							i += 3;
 						}
-						else if (i < length - 2 & Code[i + 1] == 'f' & char.IsDigit(Code[i + 2]) & char.IsDigit(Code[i + 3]))
+						else if (i < length - 3 && Code[i + 1] == 'f' && char.IsDigit(Code[i + 2]) && char.IsDigit(Code[i + 3]))
                         {
 							//special case mod43 check digit
 							seg = "";
@@ -692,7 +693,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 							ecc_src += "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. $/+%".Substring(last_digit, 1);
 							i += 3;
 						}
-						else if (i < length - 2 & Code[i + 1] == 'i' & char.IsDigit(Code[i + 2]) & char.IsDigit(Code[i + 3]))
+						else if (i < length - 3 && Code[i + 1] == 'i' && char.IsDigit(Code[i + 2]) && char.IsDigit(Code[i + 3]))
                         {
 							//special case luhn check digit
 							int charCode = 0;
@@ -743,7 +744,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 							}
 							i += 3;
 						}
-						else if (tildeEngine == 'd' & i < length - 3 & char.IsDigit(Code[i + 2]) & char.IsDigit(Code[i + 3]) & char.IsDigit(Code[i + 4]))
+						else if (tildeEngine == 'd' && i < length - 4 && char.IsDigit(Code[i + 2]) && char.IsDigit(Code[i + 3]) && char.IsDigit(Code[i + 4]))
                         {
 							//function code d (decimal) - ISO/IEC 15420:2009
 							if (i < length - 3)
@@ -761,6 +762,10 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
                         {
 							ecc_src += ((char)tilde_len).ToString();
 						}
+					}
+					else
+                    {
+						ecc_src += ((char)tilde_len).ToString();
 					}
 				}
 				else
@@ -870,12 +875,18 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			
 			dataLength = strData.Length;
 			
-			if (dataLength == 0)
-			{
-				return indxData;
-			}
-
 			dataCount = 0;
+
+			// Readers start in Code Set C, so a forced code set begins with its latch.
+			if (CharSet == 0) {
+				PutData(101);
+			}
+			else if (CharSet == 1) {
+				PutData(106);
+			}
+			else if (CharSet == 3) {
+				PutData(112);
+			}
 			
 			RepCount = 0;
 			RepCharSet = 0;
@@ -939,7 +950,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 							// of a latch.
 							if (nRDigs <= 4)
                             {
-								PutData(102);
+								PutData(101 + nRDigs);
 								RepCharSet = CharSet;
 								RepCount = nRDigs;
 							}
@@ -983,7 +994,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 									// ECI above 39 is sent as three base-113 digits after
 									// subtracting 40; the first digit is kept at 40 or higher so
 									// it cannot be read as a short ECI.
-									PutData((int)((int)(ECI / 2769) + 40));
+									PutData((int)((int)(ECI / 12769) + 40));
 									PutData((int)((int)(ECI / 113) % 113));
 									PutData((int)(ECI % 113));
 									if (RepCount > 0)
@@ -1152,7 +1163,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 									else
                                     {
 										ECI -= 40;
-										PutData((int)((int)(ECI / 2769) + 40));
+										PutData((int)((int)(ECI / 12769) + 40));
 										PutData((int)((int)(ECI / 113) % 113));
 										PutData((int)(ECI % 113));
 										if (RepCount > 0)
@@ -1270,17 +1281,17 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 								PutBinary(256);
 								PutBinary(binECI);
 							}
-							else if (binECI < 65535)
+							else if (binECI <= 65535)
                             {
 								PutBinary(257);
-								PutBinary(binECI / 4093);
+								PutBinary(binECI >> 8);
 								PutBinary(binECI & 255);
 							}
 							else
                             {
 								PutBinary(258);
-								PutBinary(binECI / 1048573);
-								PutBinary((binECI / 4093) & 255);
+								PutBinary(binECI >> 16);
+								PutBinary((binECI >> 8) & 255);
 								PutBinary(binECI & 255);
 							}
 							i += 7;
@@ -1369,7 +1380,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 								last_char_processed = true;
 								
 								headerNumber = System.Convert.ToInt32(strData.Substring(i + 3, 2));
-								if (strData[next_next_char + 5] == 29 & strData[next_next_char - 3] == 30)
+								if (strData[i + 5] == 29 & strData[next_next_char - 3] == 30)
                                 {
 									switch (headerNumber)
                                     {
@@ -1390,9 +1401,15 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
                                     {
 										PutData(100);
 										pastFirst = 1;
-										PutData(headerNumber);
+										PutData(strData[i + 3] - 32);
+										PutData(strData[i + 4] - 32);
 										saveSet = 2;
 										i += 6;
+									}
+									else
+                                    {
+										saveSet = 1;
+										i += 7;
 									}
 								}
 							}
@@ -1453,7 +1470,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 									else
                                     {
 										ECI -= 40;
-										PutData((int)((int)(ECI / 2769) + 40));
+										PutData((int)((int)(ECI / 12769) + 40));
 										PutData((int)((int)(ECI / 113) % 113));
 										PutData((int)(ECI % 113));
 										if (RepCount > 0)
@@ -2264,6 +2281,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 				n_sym = blk_size - br;
 				// Builds the generator polynomial coefficients in bc for n_sym check words,
 				// multiplying in one root at a time modulo 113.
+				Array.Clear(bc, 0, bc.Length);
 				bc[0] = 1;
 				for (i = 1; i <= n_sym; i++)
                 {
