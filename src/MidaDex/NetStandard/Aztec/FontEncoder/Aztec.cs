@@ -955,9 +955,10 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                 }
                 DataToEncode = temp;
             }
+            // Member() reads the mode, which the UTF-8 pass may have switched to Byte.
+            encodingMode = EncMode;
             // Tilde expansion runs after UTF-8 conversion, so "~d" codes are added as raw byte
             // values.
-            encodingMode = EncMode;
             if (ApplyTilde)
                 DataToEncode = ProcessTilde(DataToEncode);
             // Numeric mode keeps only digits. Text mode keeps only printable ASCII plus CR and
