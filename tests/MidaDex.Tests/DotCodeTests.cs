@@ -100,6 +100,7 @@ namespace MidaDex.Tests
 		[InlineData("~d200~2000899~d201", EncodingModes.Auto, new[] { 112, 78, 1, 83, 41, 0, 31 })]
 		[InlineData("[)>~d03005~d029ABC~d030~d004\u0103", EncodingModes.Auto, new[] { 106, 97, 33, 34, 35 })]
 		[InlineData("[)>~d03001~d029ABC~d030~d004\u0103", EncodingModes.Auto, new[] { 106, 100, 16, 17, 99, 33, 34, 35, 100 })]
+		[InlineData("[)>~d03005~d029ABC", EncodingModes.Auto, new[] { 101, 59, 9, 30, 94, 16, 21, 93, 33, 34, 35 })]
 		public void DataGivesItsCodewords(string typed, EncodingModes mode, int[] expected)
 		{
 			int[] words = Codewords(Bmp(typed, mode));

@@ -1365,15 +1365,14 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
                         {
 							next_next_char = i + 7;
                             
-							// The scan relies on a 258 or 259 being present after the header;
-							// ProcessData stops at 259, and the input should contain such a
-							// marker.
-							while (((strData[next_next_char - 1] != 258) & (strData[next_next_char - 1] != 259)))
+							// The scan looks for the 258 or 259 that ends the header's data;
+							// without one the header is coded as plain data.
+							while (next_next_char <= dataLength && ((strData[next_next_char - 1] != 258) & (strData[next_next_char - 1] != 259)))
                             {
 								next_next_char += 1;
 							}
 							
-							if (strData[next_next_char - 2] == 4)
+							if (next_next_char <= dataLength && strData[next_next_char - 2] == 4)
                             {
 								PutData(106);
 								CharSet = 1;
