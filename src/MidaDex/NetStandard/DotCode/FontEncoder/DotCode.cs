@@ -1837,9 +1837,9 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
         {
 			
 			int hilite;
-			int hex_cnt;
-			int hex_top;
-			int hex_bot;
+			int dot_cnt;
+			int first_dot;
+			int last_dot;
 			int i;
 			int j;
 			int bar_count;
@@ -1855,13 +1855,10 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 
 			// Penalizes runs of fully empty rows by multiplying by NCOL for each further empty
 			// row, so long blank bands cost far more than short ones.
-			int brL_NROW = NROW - 1;
-			for (i = 1; i <= brL_NROW; i++)
+			for (i = 1; i <= NROW - 1; i++)
             {
 				line_ok = true;
-				int brL_NCOL = NCOL - 1;
-				j = i & 1;
-				for (j = j; j <= brL_NCOL; j += 2)
+				for (j = i & 1; j <= NCOL - 1; j += 2)
                 {
 					if (this.aMatrix[i + this.iQZ, j + this.iQZ] != 0)
                     {
@@ -1892,13 +1889,10 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			X_Sum = 0;
 			bar_count = 0;
 
-			int brL_NCOL2 = NCOL - 1;
-			for (j = 1; j <= brL_NCOL2; j++)
+			for (j = 1; j <= NCOL - 1; j++)
             {
 				line_ok = true;
-				int brL_NROW2 = NROW - 1;
-				i = j & 1;
-				for (i = i; i <= brL_NROW2; i += 2)
+				for (i = j & 1; i <= NROW - 1; i += 2)
                 {
 					if (this.aMatrix[i + this.iQZ, j + this.iQZ] != 0)
                     {
@@ -1929,170 +1923,162 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			VY_Sum = VX_Sum + Y_Sum;
 
 			hilite = 0;
-			hex_top = -1;
-			hex_bot = -1;
-			hex_cnt = 0;
+			first_dot = -1;
+			last_dot = -1;
+			dot_cnt = 0;
 
-			int brI_NCOL = NCOL - 1;
-			for (j = 0; j <= brI_NCOL; j += 2)
+			for (j = 0; j <= NCOL - 1; j += 2)
             {
 				if (this.aMatrix[this.iQZ, j + this.iQZ] != 0)
                 {
-					if (hex_top < 0)
+					if (first_dot < 0)
                     {
-						hex_top = j;
+						first_dot = j;
 					}
-					hex_bot = j;
-					hex_cnt += 1;
+					last_dot = j;
+					dot_cnt += 1;
 				}
 			}
 			
 			// A symbol with an empty edge fails the search outright with a very low score.
-			if (hex_cnt == 0)
+			if (dot_cnt == 0)
             {
 				return -99999;
 			}
 			// Edge score uses the dot count plus the distance between the outermost dots; the
 			// weakest of the four edges counts.
-			seg_top = hex_cnt + hex_bot - hex_top;
+			seg_top = dot_cnt + last_dot - first_dot;
 			seg_top *= NROW;
 			
-			hex_cnt = 0;
-			hex_top = -1;
-			hex_bot = -1;
-			int brmI_NCOL = NCOL - 1;
-			for (j = NCOL & 1; j <= brmI_NCOL; j += 2)
+			dot_cnt = 0;
+			first_dot = -1;
+			last_dot = -1;
+			for (j = NCOL & 1; j <= NCOL - 1; j += 2)
             {
 				if (this.aMatrix[NROW - 1 + this.iQZ, j + this.iQZ] != 0)
                 {
-					if (hex_top < 0)
+					if (first_dot < 0)
                     {
-						hex_top = j;
+						first_dot = j;
 					}
-					hex_bot = j;
-					hex_cnt += 1;
+					last_dot = j;
+					dot_cnt += 1;
 				}
 			}
 			
-			if (hex_cnt == 0)
+			if (dot_cnt == 0)
             {
 				return -99999;
 			}
-			hex_cnt = hex_cnt + hex_bot - hex_top;
-			hex_cnt *= NROW;
-			if (hex_cnt < seg_top)
+			dot_cnt = dot_cnt + last_dot - first_dot;
+			dot_cnt *= NROW;
+			if (dot_cnt < seg_top)
             {
-				seg_top = hex_cnt;
+				seg_top = dot_cnt;
 			}
 			
-			hex_cnt = 0;
-			hex_top = -1;
-			hex_bot = -1;
-			int brmL_NROW = NROW - 1;
-			for (i = 0; i <= brmL_NROW; i += 2)
+			dot_cnt = 0;
+			first_dot = -1;
+			last_dot = -1;
+			for (i = 0; i <= NROW - 1; i += 2)
             {
 				if (this.aMatrix[i + this.iQZ, this.iQZ] != 0)
                 {
-					if (hex_top < 0)
+					if (first_dot < 0)
                     {
-						hex_top = i;
+						first_dot = i;
 					}
-					hex_bot = i;
-					hex_cnt += 1;
+					last_dot = i;
+					dot_cnt += 1;
 				}
 			}
 			
-			if (hex_cnt == 0)
+			if (dot_cnt == 0)
             {
 				return -99999;
 			}
-			hex_cnt = hex_cnt + hex_bot - hex_top;
-			hex_cnt *= NCOL;
-			if (hex_cnt < seg_top)
+			dot_cnt = dot_cnt + last_dot - first_dot;
+			dot_cnt *= NCOL;
+			if (dot_cnt < seg_top)
             {
-				seg_top = hex_cnt;
+				seg_top = dot_cnt;
 			}
 			
-			hex_cnt = 0;
-			hex_top = -1;
-			hex_bot = -1;
-			int brmL3_NROW = NROW - 1;
-			for (i = NROW & 1; i <= brmL3_NROW; i += 2)
+			dot_cnt = 0;
+			first_dot = -1;
+			last_dot = -1;
+			for (i = NROW & 1; i <= NROW - 1; i += 2)
             {
 				if (this.aMatrix[i + this.iQZ, NCOL - 1 + this.iQZ] != 0)
                 {
-					if (hex_top < 0)
+					if (first_dot < 0)
                     {
-						hex_top = i;
+						first_dot = i;
 					}
-					hex_bot = i;
-					hex_cnt += 1;
+					last_dot = i;
+					dot_cnt += 1;
 				}
 			}
 			
-			if (hex_cnt == 0)
+			if (dot_cnt == 0)
             {
 				return -99999;
 			}
-			hex_cnt = hex_cnt + hex_bot - hex_top;
-			hex_cnt *= NCOL;
-			if (hex_cnt < seg_top)
+			dot_cnt = dot_cnt + last_dot - first_dot;
+			dot_cnt *= NCOL;
+			if (dot_cnt < seg_top)
             {
-				seg_top = hex_cnt;
+				seg_top = dot_cnt;
 			}
 			
 			
 			hilite = 0;
-			int brmL2_NCOL = NCOL - 1;
-			int brmL2_NROW = NROW - 1;
 
-			for (i = 0; i <= brmL2_NROW; i++)
+			for (i = 0; i <= NROW - 1; i++)
             {
-				int brmL2I_NCOL = brmL2_NCOL;
-				j = i & 1;
-				for (j = j; j <= brmL2I_NCOL; j += 2)
+				for (j = i & 1; j <= NCOL - 1; j += 2)
                 {
 					
-					bool uhl;
-					bool hl;
-					bool hr;
-					bool lr;
-					bool cg;
-					bool th;
-					bool lh;
-					bool rh;
-					bool bh;
-					int brmL2ICI = i + iQZ;
-					int brmL2JCJ = j + iQZ;
+					bool up_left;
+					bool up_right;
+					bool down_right;
+					bool down_left;
+					bool centre;
+					bool left;
+					bool up;
+					bool right;
+					bool down;
+					int row = i + iQZ;
+					int col = j + iQZ;
 
 					// Counts isolated dots: all four diagonal neighbours empty and either the dot
 					// itself empty or its four same-parity neighbours empty; the square of this
 					// count is subtracted.
-					uhl = true;
+					up_left = true;
 					if (j > 0 & i > 0)
-						uhl = this.aMatrix[brmL2ICI - 1, brmL2JCJ - 1] == 0;
-					hl = true;
+						up_left = this.aMatrix[row - 1, col - 1] == 0;
+					up_right = true;
 					if (i > 0)
-						hl = this.aMatrix[brmL2ICI - 1, brmL2JCJ + 1] == 0;
-					lr = true;
+						up_right = this.aMatrix[row - 1, col + 1] == 0;
+					down_left = true;
 					if (j > 0)
-						lr = this.aMatrix[brmL2ICI + 1, brmL2JCJ - 1] == 0;
-					hr = aMatrix[brmL2ICI + 1, brmL2JCJ + 1] == 0;
-					cg = aMatrix[brmL2ICI, brmL2JCJ] == 0;
-					th = true;
+						down_left = this.aMatrix[row + 1, col - 1] == 0;
+					down_right = aMatrix[row + 1, col + 1] == 0;
+					centre = aMatrix[row, col] == 0;
+					left = true;
 					if (j > 1)
-						th = aMatrix[brmL2ICI, brmL2JCJ - 2] == 0;
-					lh = true;
+						left = aMatrix[row, col - 2] == 0;
+					up = true;
 					if (i > 1)
-						lh = aMatrix[brmL2ICI - 2, brmL2JCJ] == 0;
-					rh = true;
+						up = aMatrix[row - 2, col] == 0;
+					right = true;
 					if (j + 2 <= NCOL - 1)
-						rh = aMatrix[brmL2ICI, brmL2JCJ + 2] == 0;
-					bh = true;
+						right = aMatrix[row, col + 2] == 0;
+					down = true;
 					if (i + 2 <= NROW - 1)
-						bh = aMatrix[brmL2ICI + 2, brmL2JCJ] == 0;
+						down = aMatrix[row + 2, col] == 0;
 					
-					if (uhl & hl & lr & hr & (cg | (th & lh & rh & bh)))
+					if (up_left & up_right & down_left & down_right & (centre | (left & up & right & down)))
 					{
 						hilite += 1;
 					}
