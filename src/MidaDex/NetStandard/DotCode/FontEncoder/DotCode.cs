@@ -572,9 +572,9 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			
 			int i;
 			int j;
-			int tilde_len;
+			int c;
 			string ecc_src;
-			char tildeEngine;
+			char nextChar;
 			int length;
 			
 			string seg = "";
@@ -582,44 +582,43 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			int seg_len = 0;
 			
 			ecc_src = "";
-			tilde_len = 0;
 			
 			length = Code.Length;
 			for (i = 0; i <= length - 1; i++)
             {
-				tilde_len = Code[i];
-				if (tilde_len == '~')
+				c = Code[i];
+				if (c == '~')
                 {
 					// A tilde that begins no sequence is copied as it is, wherever it stands, the
 					// last character included.
 					if (i < length - 1)
                     {
 						
-						tildeEngine = Code[i + 1];
-						if (tildeEngine == '~')
+						nextChar = Code[i + 1];
+						if (nextChar == '~')
                         {
 							ecc_src += "~";
 							i += 1;
 						}
-						else if (tildeEngine == '1' & i == 0)
+						else if (nextChar == '1' & i == 0)
                         {
 							//function code 1 - ISO 16022
 							ecc_src += "Ā";
 							i += 1;
 						}
-						else if (tildeEngine == '2')
+						else if (nextChar == '2')
                         {
 							//function code 2 - ISO 16022
 							ecc_src += "ā";
 							i += 1;
 						}
-						else if (tildeEngine == '3')
+						else if (nextChar == '3')
                         {
 							//function code 3 - ISO 16022
 							ecc_src += "Ă";
 							i += 1;
 						}
-						else if (tildeEngine == '1' & i > 0)
+						else if (nextChar == '1' & i > 0)
                         {
 							//special case, if function 1 (append) appears halfway through the symbol
 							if (i == 2 & char.IsDigit(Code[0]) & char.IsDigit(Code[1]))
@@ -684,8 +683,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 								}
 							}
 							last_digit = 0;
-							int seg_len2 = System.Convert.ToInt32(seg.Length);
-							for (j = 1; j <= seg_len2; j++)
+							for (j = 1; j <= seg.Length; j++)
                             {
 								last_digit += "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. $/+%".IndexOf(seg.Substring(j - 1, 1));
 							}
@@ -717,8 +715,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 									break;
 								}
 							}
-							int seg_len2 = System.Convert.ToInt32(seg.Length);
-							for (j = 1; j <= seg_len2; j++)
+							for (j = 1; j <= seg.Length; j++)
                             {
 								charCode = seg[j - 1];
 								if (charCode > '/' & charCode < ':') {
@@ -744,7 +741,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 							}
 							i += 3;
 						}
-						else if (tildeEngine == 'd' && i < length - 4 && char.IsDigit(Code[i + 2]) && char.IsDigit(Code[i + 3]) && char.IsDigit(Code[i + 4]))
+						else if (nextChar == 'd' && i < length - 4 && char.IsDigit(Code[i + 2]) && char.IsDigit(Code[i + 3]) && char.IsDigit(Code[i + 4]))
                         {
 							//function code d (decimal) - ISO/IEC 15420:2009
 							if (i < length - 3)
@@ -760,17 +757,17 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 						}
 						else
                         {
-							ecc_src += ((char)tilde_len).ToString();
+							ecc_src += ((char)c).ToString();
 						}
 					}
 					else
                     {
-						ecc_src += ((char)tilde_len).ToString();
+						ecc_src += ((char)c).ToString();
 					}
 				}
 				else
                 {
-					ecc_src += ((char)tilde_len).ToString();
+					ecc_src += ((char)c).ToString();
 				}
 			}
 			
