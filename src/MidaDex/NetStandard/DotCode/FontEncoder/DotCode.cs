@@ -108,7 +108,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 
 			// Each row is packed one bit per pixel and padded to a multiple of 4 bytes, as BMP
 			// requires.
-			int CompressedSize = (int)(Math.Floor(((double)HorizSize)/8) +(HorizSize % 8 > 0?1:0) );
+			int CompressedSize = HorizSize / 8 + (HorizSize % 8 > 0 ? 1 : 0);
 
 			int m = CompressedSize % 4;
 			if (m != 0) {
@@ -139,11 +139,11 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			}
 
 			// Width and height are written as little-endian values of up to 65535 pixels.
-			bytImage[18] = (byte)Math.Floor((Decimal)(HorizSize % 256));
+			bytImage[18] = (byte)(HorizSize % 256);
 			bytImage[19] = (byte)Math.Floor((Double)(HorizSize / 256));
 			bytImage[20] = 0;
 			bytImage[21] = 0;
-			bytImage[22] = (byte)Math.Floor((Decimal)(VertSize % 256));
+			bytImage[22] = (byte)(VertSize % 256);
 			bytImage[23] = (byte)Math.Floor((Double)(VertSize / 256));
 			bytImage[24] = 0;
 			bytImage[25] = 0;
@@ -192,14 +192,14 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 				for (j = 0; j <= HorizSize-1; j++) {
 					bool bBlack;
 					
-					bBlack = this.aMatrix[(int)((Double)k / ModuleSize),(int)((Double)j / ModuleSize)] != 0;
+					bBlack = this.aMatrix[k / ModuleSize, j / ModuleSize] != 0;
 					
 					if (bBlack) {
 						int iCenterX;
 						int iCenterY;
 						
-						iCenterX = (j / ModuleSize) * ModuleSize + (int)(Math.Floor(Convert.ToDouble(ModuleSize / 2)));
-						iCenterY = (k / ModuleSize) * ModuleSize + (int)(Math.Floor(Convert.ToDouble(ModuleSize / 2)));
+						iCenterX = (j / ModuleSize) * ModuleSize + ModuleSize / 2;
+						iCenterY = (k / ModuleSize) * ModuleSize + ModuleSize / 2;
 						
 						// At 3 pixels a dot is drawn as a plus shape; larger sizes use a filled
 						// circle.
@@ -439,9 +439,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 		/// <returns>The string representation using the defined character set from ReturnType.</returns>
 		public string EncodeDotCode(string DataToEncode, int ReturnType = 0, bool ApplyTilde = true, EncodingModes EncodingMode = EncodingModes.Auto, int Ratio = 21, int Columns = 0, int Rows = 0, string NewLine = "", int Mask = 0,int QuietZone = 1)
         {
-			string strOutputString = null;
-			
-			strOutputString = "";
+			string strOutputString = "";
 			
 			try
 			{
@@ -528,7 +526,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			
 			double da;
 			
-			da = (sizeData + (int)(sizeData / 2) + 3) * 9 + 1;
+			da = (sizeData + sizeData / 2 + 3) * 9 + 1;
 			// Stops without building the matrix when the chosen size cannot hold the data; any
 			// aMatrix left from an earlier call stays in place.
 			if (da > (int)((double)NROW * NCOL / 2))
@@ -548,7 +546,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			
 			// About a third of the codewords plus two are used for error correction. Example: n =
 			// 36 gives 14 check and 22 data words.
-			this.TotalRS = (int)((n / 3) + 2);
+			this.TotalRS = n / 3 + 2;
 			this.TotalData = n - this.TotalRS;
 
 			if (this.TotalData > sizeData)
@@ -783,7 +781,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			long Score;
 			long BestScore;
 			int i;
-			BlackModules = (int)(((Double)NROW * NCOL) / 2);
+			BlackModules = NROW * NCOL / 2;
 			
 			// Higher scores are better; a score above half the grid area is taken as good enough
 			// to stop early in the fast mode.
@@ -991,8 +989,8 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 									// ECI above 39 is sent as three base-113 digits after
 									// subtracting 40; the first digit is kept at 40 or higher so
 									// it cannot be read as a short ECI.
-									PutData((int)((int)(ECI / 12769) + 40));
-									PutData((int)((int)(ECI / 113) % 113));
+									PutData((int)(ECI / 12769) + 40);
+									PutData((int)(ECI / 113 % 113));
 									PutData((int)(ECI % 113));
 									if (RepCount > 0)
                                     {
@@ -1160,8 +1158,8 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 									else
                                     {
 										ECI -= 40;
-										PutData((int)((int)(ECI / 12769) + 40));
-										PutData((int)((int)(ECI / 113) % 113));
+										PutData((int)(ECI / 12769) + 40);
+										PutData((int)(ECI / 113 % 113));
 										PutData((int)(ECI % 113));
 										if (RepCount > 0)
                                         {
@@ -1177,7 +1175,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 								bProcessed = true;
 								
 							}
-							else if ((c == 258))
+							else if (c == 258)
                             {
 								//structured append
 								PutData(109);
@@ -1466,8 +1464,8 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 									else
                                     {
 										ECI -= 40;
-										PutData((int)((int)(ECI / 12769) + 40));
-										PutData((int)((int)(ECI / 113) % 113));
+										PutData((int)(ECI / 12769) + 40);
+										PutData((int)(ECI / 113 % 113));
 										PutData((int)(ECI % 113));
 										if (RepCount > 0)
                                         {
@@ -2219,8 +2217,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			long icL;
 			
 			string result = "";
-			int brStr_Length = sStr.Length;
-			for (ic = 1; ic <= brStr_Length; ic++)
+			for (ic = 1; ic <= sStr.Length; ic++)
             {
 				// Keeps only values 0..259, the range the encoder knows; this includes the
 				// internal function codes 256..259.
@@ -2246,20 +2243,20 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			int[] bc = new int[114];
 			// Powers of 3 modulo 113 in order (1, 3, 9, 27, 81, 243 mod 113 = 17, ...); entry i is
 			// a root of the generator polynomial.
-			int[] pow115_2 = new int[]{1,3,9,27,81,17,51,40,7,21,63,76,2,6,18,54,49,34,102,80,14,42,13,39,4,12,36,108,98,68,91,47,28,84,26,78,8,24,72,103,83,23,69,94,56,55,52,43,16,48,31,93,53,46,25,75,112,110,104,86,32,96,62,73,106,92,50,37,111,107,95,59,64,79,11,33,99,71,100,74,109,101,77,5,15,45,22,66,85,29,87,35,105,89,41,10,30,90,44,19,57,58,61,70,97,65,82,20,60,67,88,38};
+			int[] pow3 = new int[]{1,3,9,27,81,17,51,40,7,21,63,76,2,6,18,54,49,34,102,80,14,42,13,39,4,12,36,108,98,68,91,47,28,84,26,78,8,24,72,103,83,23,69,94,56,55,52,43,16,48,31,93,53,46,25,75,112,110,104,86,32,96,62,73,106,92,50,37,111,107,95,59,64,79,11,33,99,71,100,74,109,101,77,5,15,45,22,66,85,29,87,35,105,89,41,10,30,90,44,19,57,58,61,70,97,65,82,20,60,67,88,38};
 			
 			// Codeword count covered by error correction: the mask indicator in final[0],
 			// TotalData data words and TotalRS check words.
 			int NRS = TotalData + 1 + TotalRS;
 			// Splits into as many interleaved blocks as needed so that no block is longer than 112
 			// codewords.
-			int NBlk = (int)((NRS + 113-2)/112.0);
+			int NBlk = (NRS + 113 - 2) / 112;
 			for (element = 0; element <= NBlk - 1; element++)
             {
 				// Data words in this block; the first blocks take one extra when the total does
 				// not divide evenly. Example: 10 data-plus-mask words over 3 blocks gives 4, 3, 3.
-				br = (int)((double)(TotalData + 1 - element + NBlk - 1) / NBlk);
-				blk_size = (int)((double)(NRS - element + NBlk - 1) / NBlk);
+				br = (TotalData + 1 - element + NBlk - 1) / NBlk;
+				blk_size = (NRS - element + NBlk - 1) / NBlk;
 				n_sym = blk_size - br;
 				// Builds the generator polynomial coefficients in bc for n_sym check words,
 				// multiplying in one root at a time modulo 113.
@@ -2269,7 +2266,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
                 {
 					for (reedsolomon = n_sym; reedsolomon >= 1; reedsolomon--)
                     {
-						bc[reedsolomon] = (113 + bc[reedsolomon] - pow115_2[i] * bc[reedsolomon - 1] % 113) % 113;
+						bc[reedsolomon] = (113 + bc[reedsolomon] - pow3[i] * bc[reedsolomon - 1] % 113) % 113;
 					}
 				}
 
@@ -2310,10 +2307,10 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 				// digit first: each digit is multiplied by 259 and takes the carry from the digit
 				// to its right, so the value 256..258 (used for ECI markers) fits beside ordinary
 				// bytes 0..255.
-				Base103[digit_number] = (int)(Base103[digit_number] * 259) + (int)Value;
+				Base103[digit_number] = Base103[digit_number] * 259 + (int)Value;
 				// Carry into the next more significant digit is the integer quotient by 103; the
 				// remainder stays in this digit.
-				Value = (long)((Base103[digit_number]) / 103.0);
+				Value = Base103[digit_number] / 103;
 				Base103[digit_number] = Base103[digit_number] % 103;
 			}
 			binCnt += 1;
@@ -2349,7 +2346,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
         {
 			
 			// Ratio is read as two decimal digits, e.g. 21 means 2 columns to 1 row.
-			int r = (int)(Ratio/10.0);
+			int r = Ratio / 10;
 			int rc = Ratio % 10;
 			int c = r;
 			
@@ -2362,13 +2359,13 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			// Minimum dot area: each codeword is 9 dots, data plus half as many check words plus
 			// 3, plus 2, doubled because only half the grid positions hold dots. Example: 10
 			// codewords gives (2 + 9*(10+5+3))*2 = 328.
-			int l = (int)((2 + 9.0 * (NumberOfData + (int)(NumberOfData / (double)2) + 3)) * 2);
+			int l = (2 + 9 * (NumberOfData + NumberOfData / 2 + 3)) * 2;
 			if (rc != 0)
             {
 				if (c == 0)
                 {
 					NROW = rc;
-					NCOL = (int)((l + NROW - 1) / (double)NROW);
+					NCOL = (l + NROW - 1) / NROW;
 					// Rows plus columns must be odd for the dot pattern, and sides below 7 are
 					// raised.
 					while ((NCOL + NROW & 1) == 0)
@@ -2449,7 +2446,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			else
             {
 				NCOL = c;
-				NROW = (int)((l + NCOL - 1) / (double)NCOL);
+				NROW = (l + NCOL - 1) / NCOL;
 				while ((NCOL + NROW & 1) == 0)
                 {
 					NROW += 1;
@@ -2465,7 +2462,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
         {
 			// Maps each codeword value 0..112 to a 9-bit dot pattern; the table order must not
 			// change.
-			int[] dotaz = new int[]{341,171,173,181,213,342,346,362,426,174,182,186,214,218,234,299,301,309,331,333,339,345,357,361,405,421,425,87,91,93,107,109,117,151,155,157,167,179,185,203,205,211,217,229,233,302,310,314,334,348,358,364,370,372,406,410,422,428,434,436,458,466,468,94,110,118,122,158,188,206,220,230,236,242,244,279,283,285,295,307,313,327,355,369,395,397,403,409,419,433,453,457,465,47,55,59,61,79,103,115,121,143,199,227,241,286,316,376,398,412,440,454,460};
+			int[] dotPatterns = new int[]{341,171,173,181,213,342,346,362,426,174,182,186,214,218,234,299,301,309,331,333,339,345,357,361,405,421,425,87,91,93,107,109,117,151,155,157,167,179,185,203,205,211,217,229,233,302,310,314,334,348,358,364,370,372,406,410,422,428,434,436,458,466,468,94,110,118,122,158,188,206,220,230,236,242,244,279,283,285,295,307,313,327,355,369,395,397,403,409,419,433,453,457,465,47,55,59,61,79,103,115,121,143,199,227,241,286,316,376,398,412,440,454,460};
 			
 			// msk walks the 9 bits of the current pattern from 256 down to 1; one dot per bit.
 			if ((final[0] & msk) != 0)
@@ -2473,14 +2470,14 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 				aMatrix[y + iQZ, x + iQZ] = 1;
 			}
 			
-			msk = (int)(msk / 2);
+			msk = msk / 2;
 			// After the ninth bit the next codeword's pattern is loaded, advancing pd.
 			if (msk == 0)
             {
 				msk = 256;
 				pd = pd + 1;
 				
-				final[0] = dotaz[final[pd]];
+				final[0] = dotPatterns[final[pd]];
 				NW = NW - 1;
 				// Once the k codewords the capacity allows are used, the remaining positions get
 				// the all-ones pattern 511.
@@ -2501,7 +2498,7 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			
 			// k matches the codeword count computed in _encode (n), plus one for the mask word in
 			// final[0].
-			k = (int)((NROW * NCOL / 2 - 2) / 9);
+			k = (NROW * NCOL / 2 - 2) / 9;
 			if (k % 3 == 2)
             {
 				k -= 1;
@@ -2509,11 +2506,11 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 			k += 1;
 			int c;
 			// Extra rows let Matrix2Font read four rows at a time without running past the array.
-			int iTmp = 4 - ((NCOL + (2 * iQZ)) % 4);
+			int extraRows = 4 - ((NCOL + (2 * iQZ)) % 4);
 			
 			// One extra row and column beyond the quiet zone let PenaltyScore look at the right
 			// and lower neighbours of the edge dots.
-			this.aMatrix = new int[NROW + (2 * iQZ) + iTmp + 1,NCOL + (2 * iQZ) + 1];
+			this.aMatrix = new int[NROW + (2 * iQZ) + extraRows + 1,NCOL + (2 * iQZ) + 1];
 
 			c = 0;
 			// j starts at 2 and final[0] holds the raw mask number, so the mask word is written as
