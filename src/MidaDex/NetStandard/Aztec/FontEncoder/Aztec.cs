@@ -71,10 +71,10 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
             _encode(DataToEncode, ApplyTilde, EncodingMode, ErrCorrection, QuietZone);
             byte[] ms = null;
             int i;
-            int a = 0, b = 0, c = 0, d;
+            int a = 0, b = 0, d;
             // d is the count of bytes that holds one pixel row at one bit per pixel, rounded up.
             // Example: 23 columns at ModuleSize 2 is 46 bits, which needs 6 bytes.
-            d = cols * ModuleSize / 8 + (((cols * ModuleSize % 8) > 0) == true ? 1 : 0);
+            d = cols * ModuleSize / 8 + (cols * ModuleSize % 8 > 0 ? 1 : 0);
             // BMP rows must be padded to a multiple of 4 bytes. a is the number of padding bytes,
             // which the loop below skips by advancing pixelcount.
             int reminder = d % 4;
@@ -85,7 +85,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
             // entries) is followed by the pixel rows. Each pixel row takes d + a bytes and is
             // written ModuleSize times. Example: cols 23, ModuleSize 1 gives d 3, a 1, so 4 bytes
             // per pixel row.
-            ms = new byte[(64) + rows * (ModuleSize * (d + a))];
+            ms = new byte[64 + rows * (ModuleSize * (d + a))];
 
 
             ms[0] = 0x42;
@@ -369,68 +369,68 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                 sb.Append(" ");
                 for (int col = 0; col < cols; col++)
                 {
-                    if (Convert.ToBoolean(Matrix[row][col]))
+                    if (Matrix[row][col] != 0)
                     {
                         // row + 1 can reach rows only on the last pass. Matrix is allocated with
                         // one extra all-zero row so that read stays in range.
-                        if (Convert.ToBoolean(Matrix[row + 1][col]))
+                        if (Matrix[row + 1][col] != 0)
                         {
                             // When fewer than 3 rows remain, rows row+2 and row+3 are treated as
                             // off.
                             if (row + 2 >= rows)
                                 sb.Append("D");
-                            else if (Convert.ToBoolean(Matrix[row + 2][col]))
+                            else if (Matrix[row + 2][col] != 0)
                             {
-                                if (Convert.ToBoolean(Matrix[row + 3][col]))
+                                if (Matrix[row + 3][col] != 0)
                                     sb.Append("A");
                                 else
                                     sb.Append("B");
                             }
-                            else if (Convert.ToBoolean(Matrix[row + 3][col]))
+                            else if (Matrix[row + 3][col] != 0)
                                 sb.Append("C");
                             else
                                 sb.Append("D");
                         }
                         else if (row + 2 >= rows)
                             sb.Append("H");
-                        else if (Convert.ToBoolean(Matrix[row + 2][col]))
+                        else if (Matrix[row + 2][col] != 0)
                         {
-                            if (Convert.ToBoolean(Matrix[row + 3][col]))
+                            if (Matrix[row + 3][col] != 0)
                                 sb.Append("E");
                             else
                                 sb.Append("F");
                         }
-                        else if (Convert.ToBoolean(Matrix[row + 3][col]))
+                        else if (Matrix[row + 3][col] != 0)
                             sb.Append("G");
                         else
                             sb.Append("H");
                     }
-                    else if (Convert.ToBoolean(Matrix[row + 1][col]))
+                    else if (Matrix[row + 1][col] != 0)
                     {
                         if (row + 2 >= rows)
                             sb.Append("L");
-                        else if (Convert.ToBoolean(Matrix[row + 2][col]))
+                        else if (Matrix[row + 2][col] != 0)
                         {
-                            if (Convert.ToBoolean(Matrix[row + 3][col]))
+                            if (Matrix[row + 3][col] != 0)
                                 sb.Append("I");
                             else
                                 sb.Append("J");
                         }
-                        else if (Convert.ToBoolean(Matrix[row + 3][col]))
+                        else if (Matrix[row + 3][col] != 0)
                             sb.Append("K");
                         else
                             sb.Append("L");
                     }
                     else if (row + 2 >= rows)
                         sb.Append("P");
-                    else if (Convert.ToBoolean(Matrix[row + 2][col]))
+                    else if (Matrix[row + 2][col] != 0)
                     {
-                        if (Convert.ToBoolean(Matrix[row + 3][col]))
+                        if (Matrix[row + 3][col] != 0)
                             sb.Append("M");
                         else
                             sb.Append("N");
                     }
-                    else if (Convert.ToBoolean(Matrix[row + 3][col]))
+                    else if (Matrix[row + 3][col] != 0)
                         sb.Append("O");
                     else
                         sb.Append("P");
@@ -455,124 +455,124 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
         /// <param name="NewLine"></param>
         private string GenerateNative(string CompleteBarcodeString, bool monospaced, string NewLine)
         {
-            string WS = null;
-            string BB = null;
-            string BL = null;
-            string U8 = null;
+            string Blank = null;
+            string Lower = null;
+            string Upper = null;
+            string Full = null;
             if (monospaced)
             {
-                WS = ' '.ToString();
+                Blank = ' '.ToString();
             }
             else
             {
-                WS = '░'.ToString();
+                Blank = '░'.ToString();
             }
-            BB = '▄'.ToString();
-            BL = '▀'.ToString();
-            U8 = '█'.ToString();
+            Lower = '▄'.ToString();
+            Upper = '▀'.ToString();
+            Full = '█'.ToString();
 
-            string FAl = null;
-            string RAl = null;
+            string FirstLine = null;
+            string SecondLine = null;
             string BarcodeString = "";
-            string cHex = null;
+            string Letter = null;
             // Line breaks are turned into '*' so that one character marks the end of each letter
             // row. Framing spaces match no branch and are dropped.
             CompleteBarcodeString = CompleteBarcodeString.Replace(_newline, "*");
 
-            for (int i = 0, loopTo = CompleteBarcodeString.Length; i < loopTo; i++)
+            for (int i = 0; i < CompleteBarcodeString.Length; i++)
             {
-                cHex = CompleteBarcodeString.Substring(i, 1);
+                Letter = CompleteBarcodeString.Substring(i, 1);
                 
                 // The upper block means the top module of a pair is dark, and the lower block
-                // means the bottom one is. A full block means both, and WS means neither.
-                if (cHex == "A")
+                // means the bottom one is. A full block means both, and Blank means neither.
+                if (Letter == "A")
                 {
-                    FAl += U8;
-                    RAl += U8;
+                    FirstLine += Full;
+                    SecondLine += Full;
                 }
-                else if (cHex == "B")
+                else if (Letter == "B")
                 {
-                    FAl += U8;
-                    RAl += BL;
+                    FirstLine += Full;
+                    SecondLine += Upper;
                 }
-                else if (cHex == "C")
+                else if (Letter == "C")
                 {
-                    FAl += U8;
-                    RAl += BB;
+                    FirstLine += Full;
+                    SecondLine += Lower;
                 }
-                else if (cHex == "D")
+                else if (Letter == "D")
                 {
-                    FAl += U8;
-                    RAl += WS;
+                    FirstLine += Full;
+                    SecondLine += Blank;
                 }
-                else if (cHex == "E")
+                else if (Letter == "E")
                 {
-                    FAl += BL;
-                    RAl += U8;
+                    FirstLine += Upper;
+                    SecondLine += Full;
                 }
-                else if (cHex == "F")
+                else if (Letter == "F")
                 {
-                    FAl += BL;
-                    RAl += BL;
+                    FirstLine += Upper;
+                    SecondLine += Upper;
                 }
-                else if (cHex == "G")
+                else if (Letter == "G")
                 {
-                    FAl += BL;
-                    RAl += BB;
+                    FirstLine += Upper;
+                    SecondLine += Lower;
                 }
-                else if (cHex == "H")
+                else if (Letter == "H")
                 {
-                    FAl += BL;
-                    RAl += WS;
+                    FirstLine += Upper;
+                    SecondLine += Blank;
                 }
-                else if (cHex == "I")
+                else if (Letter == "I")
                 {
-                    FAl += BB;
-                    RAl += U8;
+                    FirstLine += Lower;
+                    SecondLine += Full;
                 }
-                else if (cHex == "J")
+                else if (Letter == "J")
                 {
-                    FAl += BB;
-                    RAl += BL;
+                    FirstLine += Lower;
+                    SecondLine += Upper;
                 }
-                else if (cHex == "K")
+                else if (Letter == "K")
                 {
-                    FAl += BB;
-                    RAl += BB;
+                    FirstLine += Lower;
+                    SecondLine += Lower;
                 }
-                else if (cHex == "L")
+                else if (Letter == "L")
                 {
-                    FAl += BB;
-                    RAl += WS;
+                    FirstLine += Lower;
+                    SecondLine += Blank;
                 }
-                else if (cHex == "M")
+                else if (Letter == "M")
                 {
-                    FAl += WS;
-                    RAl += U8;
+                    FirstLine += Blank;
+                    SecondLine += Full;
                 }
-                else if (cHex == "N")
+                else if (Letter == "N")
                 {
-                    FAl += WS;
-                    RAl += BL;
+                    FirstLine += Blank;
+                    SecondLine += Upper;
                 }
-                else if (cHex == "O")
+                else if (Letter == "O")
                 {
-                    FAl += WS;
-                    RAl += BB;
+                    FirstLine += Blank;
+                    SecondLine += Lower;
                 }
-                else if (cHex == "P")
+                else if (Letter == "P")
                 {
-                    FAl += WS;
-                    RAl += WS;
+                    FirstLine += Blank;
+                    SecondLine += Blank;
                 }
-                else if (cHex == "*")
+                else if (Letter == "*")
                 {
                     // Each letter row emits two text lines in order: first the rows 0 and 1 line,
                     // then the rows 2 and 3 line.
-                    BarcodeString = BarcodeString + FAl + NewLine;
-                    BarcodeString = BarcodeString + RAl + NewLine;
-                    FAl = "";
-                    RAl = "";
+                    BarcodeString = BarcodeString + FirstLine + NewLine;
+                    BarcodeString = BarcodeString + SecondLine + NewLine;
+                    FirstLine = "";
+                    SecondLine = "";
                 }
 
             }
@@ -609,7 +609,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
 
             for (int i1 = 0; i1 < l; i1++)
             {
-                ch = (int)data[i1 + 1 - 1];
+                ch = data[i1];
                 if (ch == 126)
                 {
                     // Check for '~m03'
@@ -617,7 +617,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                     {
                         // A check sequence needs the two-digit length right after the letter.
                         // Otherwise the tilde falls through to the other sequences below.
-                        if (data[i1 + 2 - 1] == 'm' || data[i1 + 2 - 1] == 'f' || data[i1 + 2 - 1] == 'i')
+                        if (data[i1 + 1] == 'm' || data[i1 + 1] == 'f' || data[i1 + 1] == 'i')
                         {
                             if (data[i1 + 2] >= 48 && data[i1 + 2] <= 57 && data[i1 + 3] >= 48 && data[i1 + 3] <= 57)
                             {
@@ -626,7 +626,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                 // earlier expansions.
                                 len = int.Parse(SafeSubstring(data, i1 + 2, 2)); // Length of data to check
                                 i = buf.Length;
-                                if (data[i1 + 2 - 1] == 'm')
+                                if (data[i1 + 1] == 'm')
                                 {
 
                                     //special code for Modulo 10 to sum up numbers
@@ -671,16 +671,16 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                     // A remainder of 0 gives check digit 0, not 10.
                                     if (c == 0)
                                     {
-                                        buf = buf.Append('0');
+                                        buf.Append('0');
                                     }
                                     else
                                     {
-                                        buf = buf.Append((char)(10 - c + 48));
+                                        buf.Append((char)(10 - c + 48));
                                     }
 
 
                                 }
-                                else if (data[i1 + 2 - 1] == 'f')
+                                else if (data[i1 + 1] == 'f')
                                 {
                                     x = 0;
                                     num = "";
@@ -706,9 +706,9 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                         total += SET.IndexOf(num[i2]);
                                     }
                                     total %= 43;
-                                    buf = buf.Append(SET[total]);
+                                    buf.Append(SET[total]);
                                 }
-                                else if (data[i1 + 2 - 1] == 'i')
+                                else if (data[i1 + 1] == 'i')
                                 {
                                     x = 0;
                                     num = "";
@@ -750,15 +750,15 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                     c = (38 - gtin_total) % 37;
                                     if (c < 10)
                                     {
-                                        buf = buf.Append((char)(c + 48));
+                                        buf.Append((char)(c + 48));
                                     }
                                     if (c < 36 && c > 9)
                                     {
-                                        buf = buf.Append((char)(c + 55));
+                                        buf.Append((char)(c + 55));
                                     }
                                     if (c == 36)
                                     {
-                                        buf = buf.Append('*');
+                                        buf.Append('*');
                                     }
                                 }
                                 // Skips the letter and the two length digits. The loop increment
@@ -771,10 +771,10 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
 
                     if (i1 < l - 1)
                     {
-                        int ch2 = (int)data[i1 + 2 - 1];
+                        int ch2 = data[i1 + 1];
                         if (ch2 == 126)
                         {
-                            buf = buf.Append("~");
+                            buf.Append("~");
                             i1++;
                         }
                         else if (ch2 == 49 && i1 == 0)
@@ -783,7 +783,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         }
                         else if (ch2 == 49 && i1 > 0)
                         {
-                            buf = buf.Append(((char)29));
+                            buf.Append((char)29);
                             i1++;
                         }
                         else if (ch2 == 50 && i1 == 0)
@@ -793,14 +793,14 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                             // look for (10), (21) etc
                             if (i1 < l - 1)
                             {
-                                if (data[i1 + 2 - 1] == '(')
+                                if (data[i1 + 1] == '(')
                                 {
                                     i1 += 2;
                                     // Retrieve the CI
                                     string sCI = "";
-                                    while (i1 < l && data[i1 + 1 - 1] != ')')
+                                    while (i1 < l && data[i1] != ')')
                                     {
-                                        char sChar = data[i1 + 1 - 1];
+                                        char sChar = data[i1];
                                         if (sChar >= 48 && sChar <= 57)
                                         {
                                             sCI += sChar.ToString();
@@ -813,7 +813,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
 
                         else if (ch2 == 50 && i1 > 0)
                         {
-                            buf = buf.Append(((char)29));
+                            buf.Append((char)29);
                             i1++;
                         }
                         else if (ch2 == 100 && i1 < l - 4)
@@ -828,31 +828,31 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                 int cNum = int.Parse(c1);
                                 if (cNum > 255)
                                     cNum = 255;
-                                buf = buf.Append((char)cNum);
+                                buf.Append((char)cNum);
                                 // Consumes 'd' and the three digits. The loop increment covers the
                                 // tilde.
                                 i1 += 4;
                             }
                             catch
                             {
-                                buf = buf.Append((char)ch);
+                                buf.Append((char)ch);
                             }
                         }
                         else
                         {
-                            buf = buf.Append((char)ch);
+                            buf.Append((char)ch);
                         }
                     }
                     else
                     {
-                        buf = buf.Append((char)ch);
+                        buf.Append((char)ch);
                     }
                 }
                 else
                 {
 
 
-                    buf = buf.Append((char)ch);
+                    buf.Append((char)ch);
                 }
 
 
@@ -877,12 +877,11 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         char p = UserDataToEncode[i + 1];
                         if (c == 126 && p == 'd')  // starts ~d 126 129
                         {
-                            string ADS = UserDataToEncode.Substring(i + 2, (i + 5) - (i + 2));
-                            int ADA = 0;
-                            ADA = int.Parse(ADS);
-                            if (ADA > 255)
-                                ADA = 255;
-                            InputStr += ((char)ADA).ToString();
+                            string c1 = UserDataToEncode.Substring(i + 2, 3);
+                            int cNum = int.Parse(c1);
+                            if (cNum > 255)
+                                cNum = 255;
+                            InputStr += ((char)cNum).ToString();
                             i += 4;
                         }
                         else
@@ -922,10 +921,10 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
 
             int[][] BitmapToDraw;
             int row;
-            // In Byte mode and in mode 0, text is first rewritten as UTF-8, one char per byte
+            // In Byte and Auto modes, text is first rewritten as UTF-8, one char per byte
             // value. Any non-ASCII character forces Byte mode, so those byte values are not mapped
             // into text sets.
-            if (EncMode == EncodingModes.Byte || (int)EncMode == 0)
+            if (EncMode == EncodingModes.Byte || EncMode == EncodingModes.Auto)
             {
                 int i;
                 long unic;
@@ -1090,25 +1089,25 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
             if (sah[xsa] != 0)
             {
                 c = sah[xsa++];
-                if (c == '\u000d' && (char)sah[xsa] == '\u000a')
+                if (c == '\u000d' && sah[xsa] == '\u000a')
                 {
                     c = 256;
                     xsa += 1;
                 }
 
-                if (c == 46 && (char)sah[xsa] == 32)
+                if (c == 46 && sah[xsa] == 32)
                 {
                     c = 257;
                     xsa += 1;
                 }
 
-                if (c == ',' && (char)sah[xsa] == 32)
+                if (c == ',' && sah[xsa] == 32)
                 {
                     c = 258;
                     xsa += 1;
                 }
 
-                if (c == ':' && (char)sah[xsa] == 32)
+                if (c == ':' && sah[xsa] == 32)
                 {
                     c = 259;
                     xsa += 1;
@@ -1314,7 +1313,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                     break;
                 case 5:
                     if (c < 256)
-                        return (int)(c + 1);
+                        return c + 1;
                     if (c == 256)
                         return 2830;
                     if (c == 257)
@@ -1447,9 +1446,9 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                 {
                     // Upper shift is used when cheaper: 10 bits from lower (shift plus character),
                     // 9 bits from digit.
-                    if ((flen[1] > len[1] + 10))
+                    if (flen[1] > len[1] + 10)
                         SwitchShift(1, "u", 10);
-                    if ((flen[4] > len[4] + 9))
+                    if (flen[4] > len[4] + 9)
                         SwitchShift(4, "u", 9);
                 }
                 if ((d = Member(sett, 3)) != 0)
@@ -1459,7 +1458,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         if (flen[c] > len[c] + 10 + m)
                             SwitchShift(c, "p", 10 + m);
                     }
-                    if ((flen[4] > len[4] + 9 + m))
+                    if (flen[4] > len[4] + 9 + m)
                         SwitchShift(4, "p", 9 + m);
                 }
 
@@ -1467,7 +1466,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                 for (d = 0; d < 6; d++)
                 {
                     len[d] = flen[d];
-                    if ((len[d] < len[c]))
+                    if (len[d] < len[c])
                         c = d;
                     ndat[d] = fndat[d];
                     pat[d] = fpat[d];
@@ -1486,8 +1485,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                     s = ndat[c].ToString();
                     pat[c] = (pat[c] + s);
                 }
-                char[] cpat = new char[2048];
-                cpat = pat[c].ToCharArray();
+                char[] cpat = pat[c].ToCharArray();
                 for (int i = 0; i < bpat.Length; i++)
                     bpat[i] = '\0';
                 cpat.CopyTo(bpat, 0);
@@ -1943,7 +1941,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
         /// </summary>
         private int prod(int x, int y, int gf)
         {
-            if (!(Convert.ToBoolean(x))|| !(Convert.ToBoolean(y)))
+            if (x == 0 || y == 0)
                 return 0;
             return alog[(log[x] + log[y]) % (gf - 1)];
         }
@@ -1962,7 +1960,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
             for (i = 1; i < gfield; i++)
             {
                 alog[i] = alog[i - 1] * 2;
-                if ((alog[i] >= gfield))
+                if (alog[i] >= gfield)
                 {
                     alog[i] = alog[i] ^ ppoly;
                 }
@@ -2071,13 +2069,13 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
 
 
             //To draw Matrix
-            if ((core != 0))
+            if (core != 0)
             {
                 // Full symbols draw reference grid lines every 16 modules from the center, using
                 // alternating dark modules.
-                for (c = -(int)(rows >> 2); c <= (int)(rows >> 2); c++)
+                for (c = -(rows >> 2); c <= (rows >> 2); c++)
                 {
-                    for (l = -(int)(rows >> 2); l <= (int)(rows >> 2); l++)
+                    for (l = -(rows >> 2); l <= (rows >> 2); l++)
                     {
                         if (c % 8 == 0 || l % 8 == 0)
                             SetBit(c + c, l + l, bitmap);
@@ -2148,7 +2146,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                 word[1] = (8 * ((nlayers - 1) % 2)) + ((ndata - 1) >> 8);
                 word[2] = (((ndata - 1) >> 4) & 15);
                 word[3] = ((ndata - 1) & 15);
-                if ((readerIni))
+                if (readerIni)
                     word[1] |= 4;
                 ndata = 4;
                 ncheck = 6;
@@ -2182,7 +2180,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                     // plus 5 check words, for 28 bits.
                     word[0] = (((nlayers - 1) << 2) + ((ndata - 1) >> 4));
                     word[1] = ((ndata - 1) & 15);
-                    if ((readerIni))
+                    if (readerIni)
                         word[0] |= 2;
                 }
                 else
@@ -2229,7 +2227,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
         /// </summary>
         private int[] Encoding()
         {
-            int i, j, flag, flag1;
+            int i, j, flag;
             int loop = 0;
             string s = " ";
 
@@ -2237,7 +2235,6 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
             i = ecLevel;
 
             flag = 1;
-            flag1 = 1;
             int[] bitmap;
             for (int c = 0; c < this.sah.Length; c++)
                 sah[c] = '\0';
@@ -2341,7 +2338,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                     BestPattern(symmax);
                                     HLEncode();
                                     // Fewer than two check words means the data does not fit.
-                                    if ((ncheck < 2))
+                                    if (ncheck < 2)
                                         flag = 0;
                                 }
                                 if (flag != 0)
@@ -2353,7 +2350,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                 // A compact mode message counts at most 64 data words.
                                 if (ncheck < 2 || (core == 0 && ndata > 64))
                                 {
-                                    if ((ecLevel >= 100 && numOfSymbols > 1))
+                                    if (ecLevel >= 100 && numOfSymbols > 1)
                                     {
                                         symmax++;
                                         loop = 1;
@@ -2362,7 +2359,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                                         flag = 0;
                                 }
                             }
-                        } while ((Convert.ToBoolean(loop)));
+                        } while (loop != 0);
                         nwords = j;
                     }
                     if (flag == 0 && ecLevel < 99)
@@ -2374,11 +2371,11 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         loop = 1;
                     }
 
-                } while ((Convert.ToBoolean(loop)));
+                } while (loop != 0);
             }
 
             bitmap = new int[flag];
-            if (flag != 0 && flag1 != 0)
+            if (flag != 0)
             {
                 if (nlayers != 0)
                 {
@@ -2501,10 +2498,8 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
         private int[][] PlotSymbol(int[][] bitmapToDraw, int[] bitmap, int QuietZone = 0)
         {
             int i, j, k;
-            int MAxCol;
             int pixel = 0, mask = 0;
             k = 0;
-            MAxCol = cols;
 
             for (i = 0; i < rows; i++)
             {
@@ -2518,7 +2513,7 @@ namespace MidaDex.NetStandard.Aztec.FontEncoder
                         pixel = bitmap[k++];
                         mask = 128;
                     }
-                    if (j < MAxCol)
+                    if (j < cols)
                     {
                         if ((pixel & mask) != 0)
                         {
