@@ -1767,25 +1767,11 @@ namespace MidaDex.NetStandard.DotCode.FontEncoder
 		
 		private int MODU10(string M10NumberData)
         {
-			string sLocalData;
 			int j;
 			int zWeight;
 			int zWeightSum;
 			int iRtn;
 			int i;
-			int c;
-			int r;
-			sLocalData = "";
-			r = M10NumberData.Length;
-			for (i = 1; i <= r; i++)
-            {
-				
-				c = M10NumberData[i - 1];
-				if (c > '/' & c < ':')
-                {
-					sLocalData += M10NumberData[i - 1].ToString();
-				}
-			}
 			zWeight = 3;
 			zWeightSum = 0;
 			// Weights 3 and 1 alternate from the rightmost digit. Example: "12" gives 2*3 + 1*1 =
